@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using cti_link.Sources.Logic;
+using cti_win.Sources.Logic;
 
 namespace CtiLink
 {

@@ -40,6 +40,7 @@ public sealed partial class MainWindow : Window
         InitializeComponent();
         Closed += MainWindowClosed;
             
+        Frame.Navigating += Frame_Navigating;
         Frame.Navigated += Frame_Navigated;
         Frame.Navigate(typeof(MySplashScreen));
     }

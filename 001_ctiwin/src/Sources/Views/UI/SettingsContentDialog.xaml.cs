@@ -369,7 +369,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
             Logger.Instance.Debug(this,"DoGetUrl: OK, saving settings...");
             ClientOriginProgressBar.Visibility = Visibility.Collapsed;
             ErrorInfoBar.IsOpen = false;
-            if (MyUtils.AddUpdateAppSettings("clientOrigin", newClientOrigin) == false)
+            if (MyUtils.AddUpdateAppSettings("ClientOrigin", newClientOrigin) == false)
             {
                 ErrorInfoBar.Message = "Error while saving settings (CODE 1).";
                 ErrorInfoBar.Severity = InfoBarSeverity.Error;

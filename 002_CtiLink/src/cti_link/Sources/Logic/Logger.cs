@@ -3,8 +3,9 @@ using NLog.Config;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
 using System;
+using System.IO;
 
-namespace cti_link.Sources.Logic
+namespace cti_win.Sources.Logic
 {
     /// <summary>
     /// Lazily created singleton, so the NLog logger behind it is fetched only once, on first use of
@@ -70,6 +71,9 @@ namespace cti_link.Sources.Logic
         public static string GetLogFilePath() {
             return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\telrovel\CTI\cti_link.log";
         }
+        public static string GetLogPath() {
+            return Path.GetDirectoryName(GetLogFilePath());
+        }
         public void Debug(object obj, string message) {
             // A string is used as the source name itself. Any other object gives its type name.
             // obj must not be null.
@@ -104,6 +108,21 @@ namespace cti_link.Sources.Logic
                     ExceptionDescriptionCatch += e.InnerException.Message;
                 }
                 Console.WriteLine($"_logger EXCEPTION: {ex.Message} {ExceptionDescriptionCatch}");
+            }
+        }
+        public void Info(object obj, string message) {
+            Write(NLog.LogLevel.Info, obj, message);
+        }
+        public void Error(object obj, string message) {
+            Write(NLog.LogLevel.Error, obj, message);
+        }
+        void Write(NLog.LogLevel level, object obj, string message) {
+            string objName = ((obj as string) == null) ? obj.GetType().Name : (obj as string);
+            Console.WriteLine($"{DateTime.Now.ToLongTimeString()} {DateTime.Now.ToLongDateString()} [{level.Name.ToUpperInvariant()}] {objName}=> {message}");
+            try {
+                _logger?.Log(level, $"{objName}=> {message}");
+            } catch (Exception ex) {
+                Console.WriteLine($"_logger EXCEPTION: {ex.Message}");
             }
         }
     }
