@@ -1,10 +1,13 @@
 // Replacement for H.NotifyIcon.WinUI (no registry here serves it): the TaskbarIcon element that
 // MainWindow.xaml places. The tray work is handed on to the served core package H.NotifyIcon: its
 // TrayIconWithContextMenu shows the icon, a left or double click runs the matching command, and each
-// MenuFlyoutItem of the ContextFlyout becomes a menu entry running the item's command.
+// MenuFlyoutItem of the ContextFlyout becomes a menu entry running the item's command. The core package
+// runs its message window and menu on a thread of its own, so each click is handed to the element's
+// DispatcherQueue (taken on the UI thread), where the item's Command and CommandParameter are read.
 using System.Runtime.InteropServices;
 using System.Windows.Input;
 using H.NotifyIcon.Core;
+using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -15,6 +18,7 @@ namespace H.NotifyIcon;
 public partial class TaskbarIcon : Control, IDisposable
 {
     private TrayIconWithContextMenu? _trayIcon;
+    private DispatcherQueue? _dispatcherQueue;
 
     public ImageSource? IconSource { get; set; }
     public ICommand? LeftClickCommand { get; set; }
@@ -33,12 +37,13 @@ public partial class TaskbarIcon : Control, IDisposable
             return;
         }
 
+        _dispatcherQueue = DispatcherQueue;
         var menu = new PopupMenu();
         if (ContextFlyout is MenuFlyout flyout)
         {
             foreach (var item in flyout.Items.OfType<MenuFlyoutItem>())
             {
-                menu.Items.Add(new PopupMenuItem(item.Text, (_, _) => Run(item.Command, item.CommandParameter)));
+                menu.Items.Add(new PopupMenuItem(item.Text, (_, _) => Run(() => (item.Command, item.CommandParameter))));
             }
         }
 
@@ -47,20 +52,21 @@ public partial class TaskbarIcon : Control, IDisposable
         {
             if (e.MouseEvent == MouseEvent.IconLeftMouseUp)
             {
-                Run(LeftClickCommand, null);
+                Run(() => (LeftClickCommand, null));
             }
             else if (e.MouseEvent == MouseEvent.IconLeftDoubleClick)
             {
-                Run(DoubleClickCommand, null);
+                Run(() => (DoubleClickCommand, null));
             }
         };
         _trayIcon.Create();
     }
 
-    private void Run(ICommand? command, object? parameter)
+    private void Run(Func<(ICommand? Command, object? Parameter)> read)
     {
-        DispatcherQueue.TryEnqueue(() =>
+        _dispatcherQueue?.TryEnqueue(() =>
         {
+            (ICommand? command, object? parameter) = read();
             if (command?.CanExecute(parameter) == true)
             {
                 command.Execute(parameter);

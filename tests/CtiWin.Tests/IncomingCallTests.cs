@@ -16,6 +16,8 @@ public class IncomingCallTests
         // A later launch redirected to the main instance: CtiLink's argument string split on spaces.
         var redirected = new GardedexCtiArgs("0612345678 Jean Dupont ".Split(' '));
         var quotedPath = new GardedexCtiArgs(@"""C:\Program Files\cti\cti_win.exe"" +33612345678 Jean".Split(' '));
+        // A launch through the execution alias by CtiLink: the whole command line, the alias quoted first.
+        var alias = new GardedexCtiArgs(@"""gardedex-cti"" 0612345678 Jean Dupont ".Split(' '));
 
         Assert.True(first.IsValid());
         Assert.Equal(("0612345678", "Jean Dupont"), (first.callerNumber, first.callerName));
@@ -23,6 +25,8 @@ public class IncomingCallTests
         Assert.Equal(("0612345678", "Jean Dupont"), (redirected.callerNumber, redirected.callerName));
         Assert.True(quotedPath.IsValid());
         Assert.Equal(("+33612345678", "Jean"), (quotedPath.callerNumber, quotedPath.callerName));
+        Assert.True(alias.IsValid());
+        Assert.Equal(("0612345678", "Jean Dupont"), (alias.callerNumber, alias.callerName));
     }
 
     [Fact]

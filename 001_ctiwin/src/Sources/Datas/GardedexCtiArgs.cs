@@ -7,7 +7,8 @@ namespace cti_win.Sources.Datas
     /// CtiLink with the caller's number and name, and CtiLink starts the app's alias with them, e.g.
     /// "0612345678 Jean Dupont". Both forms the app receives are read: Environment.GetCommandLineArgs(),
     /// whose first entry is the program path, and a redirected activation's argument string split on
-    /// spaces (empty entries and a leading program path are skipped).
+    /// spaces (empty entries and a leading program word are skipped: a path, or the alias "gardedex-cti"
+    /// that a launch through the execution alias puts first in its command line).
     /// </summary>
     public class GardedexCtiArgs
     {
@@ -18,7 +19,8 @@ namespace cti_win.Sources.Datas
         {
             List<string> words = (args ?? Array.Empty<string>()).Where(a => !string.IsNullOrWhiteSpace(a)).ToList();
             int program = words.FindLastIndex(w => w.Trim('"').EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
-                                                 || w.Trim('"').EndsWith(".dll", StringComparison.OrdinalIgnoreCase));
+                                                 || w.Trim('"').EndsWith(".dll", StringComparison.OrdinalIgnoreCase)
+                                                 || w.Trim('"').Equals("gardedex-cti", StringComparison.OrdinalIgnoreCase));
             words = words.Skip(program + 1).ToList();
             callerNumber = words.FirstOrDefault();
             callerName = string.Join(" ", words.Skip(1));
