@@ -103,9 +103,9 @@ namespace cti_win.Sources.Logic
                 _logger?.Error($"{objName}=> {message} : {ExceptionDescription}");
             } catch (Exception ex) {
                 string ExceptionDescriptionCatch = ex.Message;
-                if (e.InnerException != null) {
+                if (ex.InnerException != null) {
                     ExceptionDescriptionCatch += "\n";
-                    ExceptionDescriptionCatch += e.InnerException.Message;
+                    ExceptionDescriptionCatch += ex.InnerException.Message;
                 }
                 Console.WriteLine($"_logger EXCEPTION: {ex.Message} {ExceptionDescriptionCatch}");
             }
