@@ -53,6 +53,11 @@ public class ShortcutTests
         Assert.Equal("Ctrl + Shift + Num7", answer.ToStringForTextBox());
         Assert.False(ShortcutUtils.ReadShortcutDataFromSettings()!.ModifiedByCTI);
         Assert.Null(ShortcutUtils.GetShortcutFromId("openDialer"));
+
+        // The documented form: mode and version come before the shortcuts in the same object.
+        string documented = "{\n  mode: 'installed',\n  version: '20.0.1072.0'," + Configuration.Substring(1).Replace("'Num7'", "'F9'");
+        Assert.Equal(SHORTCUT_SAVED, await Import($"[info] shortcuts {documented}\n"));
+        Assert.Equal("F9", ShortcutUtils.GetShortcutFromId("answerCall")!.InputKey);
     }
 
     [Fact]

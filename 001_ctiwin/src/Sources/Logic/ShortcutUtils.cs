@@ -24,11 +24,11 @@ namespace cti_win.Sources.Logic
     {
         #region Log Const
         /// <summary>
-        /// Lazily matches from an opening brace followed only by whitespace and "shortcuts: [" to
-        /// the first "} ] }" run. Each gap needs at least one whitespace character, so a compact
-        /// one-line dump, or other keys before shortcuts in the same object, gives no match.
+        /// Lazily matches from an opening brace, any other keys of the same object (no brace) and
+        /// a whitespace before "shortcuts: [", to the first "} ] }" run. Each gap needs at least
+        /// one whitespace character, so a compact one-line dump gives no match.
         /// </summary>
-        const string pattern = @"{\s+shortcuts: \[.*?\}\s+\]\s+\}";
+        const string pattern = @"{[^{}]*?\sshortcuts: \[.*?\}\s+\]\s+\}";
         /// <summary>
         /// Starts with a backslash because it is appended by plain concatenation to the roaming
         /// AppData path.

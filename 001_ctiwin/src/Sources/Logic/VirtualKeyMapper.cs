@@ -253,6 +253,7 @@ namespace cti_win.Sources.Logic
                 VirtualKeyCode.KANA => VirtualKey.Kana,
                 VirtualKeyCode.JUNJA => VirtualKey.Junja,
                 VirtualKeyCode.FINAL => VirtualKey.Final,
+                VirtualKeyCode.HANJA => VirtualKey.Hanja,
                 VirtualKeyCode.ESCAPE => VirtualKey.Escape,
                 VirtualKeyCode.CONVERT => VirtualKey.Convert,
                 VirtualKeyCode.NONCONVERT => VirtualKey.NonConvert,

@@ -66,7 +66,17 @@ public sealed partial class MainWindow : Window
         // Any other open dialog is hidden first, because only one ContentDialog can be shown on a
         // XamlRoot at a time.
         HideContentDialog();
-        ContentDialogResult result = await AskLeaveContentDialog.ShowAsync();
+        ContentDialogResult result;
+        try
+        {
+            result = await AskLeaveContentDialog.ShowAsync();
+        }
+        catch (Exception exception)
+        {
+            // Another dialog still open or closing on this XamlRoot makes ShowAsync throw.
+            Logger.Instance.Error(this, nameof(ShowAskLeave), exception);
+            return;
+        }
         if (result == ContentDialogResult.Primary)
         {
             ShowHideWindow();

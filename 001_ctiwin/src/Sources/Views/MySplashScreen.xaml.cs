@@ -131,8 +131,7 @@ namespace cti_win.Sources.Views
 
             var result = await communication.GetUrl(null);
 
-            // A null result passes this check and goes on to be shown and saved.
-            if (result != null && !result.Result)
+            if (result == null || !result.Result)
             {
                 Logger.Instance.Error(this, "DoGetUrl: FAILED");
 

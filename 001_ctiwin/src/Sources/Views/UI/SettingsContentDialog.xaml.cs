@@ -342,8 +342,8 @@ public sealed partial class SettingsContentDialog : ContentDialog
     }
 
     /// <summary>
-    /// Only an explicit failed result is treated as failure; a null response from GetUrl takes the
-    /// success branch. On success, the origin is saved and then the CtiUrl result, in that order.
+    /// A null or failed result from GetUrl is treated as failure. On success, the origin is saved and
+    /// then the CtiUrl result, in that order.
     /// ClientOriginChanged fires only if both writes succeed.
     /// </summary>
     private async Task<bool> DoGetUrl(string newClientOrigin)
@@ -351,7 +351,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
         Logger.Instance.Debug(this,"DoGetUrl...");
         ApiCommunication api = new ApiCommunication();
         var t = await api.GetUrl(newClientOrigin);
-        if (t != null && t.Result == false)
+        if (t == null || t.Result == false)
         {
             Logger.Instance.Error(this,"DoGetUrl: FAILED");
             ClientOriginProgressBar.Visibility = Visibility.Collapsed;

@@ -221,7 +221,14 @@ public sealed partial class UpdateContentDialog : ContentDialog
 
             InitializeWebView();
 
-            SetupWebViewEnv();
+            try
+            {
+                await SetupWebViewEnv();
+            }
+            catch (Exception exception)
+            {
+                Logger.Instance.Error(this, nameof(SetupWebViewEnv), exception);
+            }
 
             return true;
         }
@@ -291,6 +298,14 @@ public sealed partial class UpdateContentDialog : ContentDialog
                     {
                         ShowUpdateLaunch();
                     }
+                }
+                else
+                {
+                    Logger.Instance.Debug(this, "ProcessDownload: downloaded file not found " + _downloadUpdateResult.FilePath);
+                    _newVersion = "";
+                    _updateHashResult = null;
+                    _downloadUpdateResult = null;
+                    ShowUpdateError("UpdateDownloadError".GetLocalized());
                 }
             }
             else
