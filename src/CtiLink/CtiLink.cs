@@ -37,12 +37,12 @@ namespace CtiLink
                 CreateNoWindow = true,
             };
             try {
-                var nxwcti = new Process() {
+                var ctiProcess = new Process() {
                     StartInfo = start
                 };
-                nxwcti.Start();
+                ctiProcess.Start();
                 // Dispose only releases the handle. The helper keeps running and is not awaited.
-                nxwcti.Dispose();
+                ctiProcess.Dispose();
             } catch (Exception ex) {
                 Logger.Instance.Error("CtiLink", "Main", ex);
             } finally {
