@@ -62,22 +62,22 @@ namespace cti_win
             Console.WriteLine("OnLaunched");
 
             bool startMinimized = false;
-            string[]? strings = null;
+            string[]? commandLineArgs = null;
 
             // Retrieve the activation arguments
-            AppActivationArguments args2 = AppInstance.GetCurrent().GetActivatedEventArgs();
+            AppActivationArguments activatedEventArgs = AppInstance.GetCurrent().GetActivatedEventArgs();
 
-            if (args2.Kind == ExtendedActivationKind.Protocol)
+            if (activatedEventArgs.Kind == ExtendedActivationKind.Protocol)
             {
                 Console.WriteLine("OnLaunched: Protocol");
-                IProtocolActivatedEventArgs? protocolActivatedEventArgs = args2.Data as IProtocolActivatedEventArgs;
+                IProtocolActivatedEventArgs? protocolActivatedEventArgs = activatedEventArgs.Data as IProtocolActivatedEventArgs;
                 Logger.Instance.Debug(this, $"OnLaunched Protocol: {protocolActivatedEventArgs?.Uri}");
             }
-            else if (args2.Kind == ExtendedActivationKind.StartupTask)
+            else if (activatedEventArgs.Kind == ExtendedActivationKind.StartupTask)
             {
                 Console.WriteLine("OnLaunched: StartupTask");
 
-                IStartupTaskActivatedEventArgs? startupTaskActivatedEventArgs = args2.Data as IStartupTaskActivatedEventArgs;
+                IStartupTaskActivatedEventArgs? startupTaskActivatedEventArgs = activatedEventArgs.Data as IStartupTaskActivatedEventArgs;
                 Logger.Instance.Debug(this, $"OnLaunched StartupTask: {startupTaskActivatedEventArgs?.TaskId}");
 
                 // StartMinimized is read only for the startup task with this id. Protocol launches
@@ -87,10 +87,10 @@ namespace cti_win
                     startMinimized = MyUtils.ReadSettingAsBool("StartMinimized") ?? false;
                 }
             }
-            else if (args2.Kind == ExtendedActivationKind.Launch)
+            else if (activatedEventArgs.Kind == ExtendedActivationKind.Launch)
             {
-                strings = Environment.GetCommandLineArgs();
-                Logger.Instance.Debug(this, $"OnLaunched Launch - GetCommandLineArgs: {string.Join(", ", strings)}");
+                commandLineArgs = Environment.GetCommandLineArgs();
+                Logger.Instance.Debug(this, $"OnLaunched Launch - GetCommandLineArgs: {string.Join(", ", commandLineArgs)}");
             }
 
             // The first process to register the key "main" owns it; every later launch finds that
@@ -101,7 +101,6 @@ namespace cti_win
             if (!mainInstance.IsCurrent)
             {
                 // Redirect the activation (and args) to the "main" instance, and exit.
-                var activatedEventArgs = AppInstance.GetCurrent().GetActivatedEventArgs();
                 await mainInstance.RedirectActivationToAsync(activatedEventArgs);
                 // The redirect is awaited first so the main instance receives these arguments. The
                 // process is then killed rather than exited, so no window or later setup code runs
@@ -135,7 +134,7 @@ namespace cti_win
             // arrive here.
             Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().Activated += App_Activated;
 
-            _mainWindow = new MainWindow(strings)
+            _mainWindow = new MainWindow(commandLineArgs)
             {
                 Title = "AppName".GetLocalized()
             };
@@ -309,16 +308,16 @@ namespace cti_win
                     // The window is brought to the front only when the toast arguments carry no
                     // "ignore" key. With the key present, the toast is handled without stealing
                     // focus.
-                    bool ignore = true;
+                    bool bringToFront = true;
                     foreach (var arg in args)
                     {
                         if (arg.Key == "ignore")
                         {
-                            ignore = false;
+                            bringToFront = false;
                             break;
                         }
                     }
-                    if (ignore)
+                    if (bringToFront)
                     {
                         DispatcherQueue.TryEnqueue(() =>
                         {
