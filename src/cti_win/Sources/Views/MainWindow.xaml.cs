@@ -116,8 +116,7 @@ public sealed partial class MainWindow : Window
     {
         Logger.Instance.Debug(this, $"OnLaunchedWithArgsAsync: {arguments}");
             
-        var cti = Frame.Content;
-        if (cti is WebView webView)
+        if (Frame.Content is WebView webView)
         {
             if (!UserInfos_Singleton.Instance.IsUserLogged())
             {
@@ -505,7 +504,7 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.Instance.Error(this, nameof(ShowSettingsContentDialog), exception);
+            Logger.Instance.Error(this, nameof(ShowUpdateContentDialog), exception);
         }
     }
         
@@ -527,7 +526,7 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception exception)
         {
-            Logger.Instance.Error(this, nameof(ShowSettingsContentDialog), exception);
+            Logger.Instance.Error(this, nameof(ShowAboutContentDialog), exception);
         }
     }
         
@@ -648,10 +647,10 @@ public sealed partial class MainWindow : Window
             Logger.Instance.Debug(this, $"DwmGetWindowAttribute.rect.Y: {rect?.Y}");
             Logger.Instance.Debug(this, $"DwmGetWindowAttribute.rect.Width: {rect?.Width}");
             Logger.Instance.Debug(this, $"DwmGetWindowAttribute.rect.Height: {rect?.Height}");
-            MyUtils.AddUpdateAppSettings("real_w_left", (double?)rect?.X);
-            MyUtils.AddUpdateAppSettings("real_w_top", (double?)rect?.Y);
-            MyUtils.AddUpdateAppSettings("real_w_width", (double?)rect?.Width);
-            MyUtils.AddUpdateAppSettings("real_w_height", (double?)rect?.Height);
+            MyUtils.AddUpdateAppSettings("real_w_left", rect?.X);
+            MyUtils.AddUpdateAppSettings("real_w_top", rect?.Y);
+            MyUtils.AddUpdateAppSettings("real_w_width", rect?.Width);
+            MyUtils.AddUpdateAppSettings("real_w_height", rect?.Height);
         }
     }
         
