@@ -93,8 +93,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
 
     private void RefreshStartMinimized()
     {
-        var t = MyUtils.ReadSettingAsBool("StartMinimized");
-        bool value = t != null ? (bool)t : false;
+        bool value = MyUtils.ReadSettingAsBool("StartMinimized") ?? false;
 
         StartMinimizedToggle.IsOn = value;
     }
@@ -102,12 +101,11 @@ public sealed partial class SettingsContentDialog : ContentDialog
     //RefreshClientOrigin
     private void RefreshClientOrigin()
     {
-        var t = MyUtils.ReadSettingAsString("ClientOrigin");
-        string pbxAddress = t != null ? (string)t : "";
+        string clientOrigin = MyUtils.ReadSettingAsString("ClientOrigin") ?? "";
         for (int i = 0; i < ClientOriginComboBox.Items.Count; i++)
         {
             var item = ClientOriginComboBox.Items[i] as string;
-            if (item != null && item == pbxAddress)
+            if (item != null && item == clientOrigin)
             {
                 ClientOriginComboBox.SelectedIndex = i;
                 break;
@@ -260,8 +258,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
     // RefreshEnableDevTools
     private void RefreshEnableDevTools()
     {
-        var t = MyUtils.ReadSettingAsBool("EnableDevTools");
-        bool value = t != null ? (bool)t : false;
+        bool value = MyUtils.ReadSettingAsBool("EnableDevTools") ?? false;
         if (value == true)
         {
             DevToolsCheckBox.IsChecked = true;
@@ -300,8 +297,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
     /// </summary>
     private void StartMinimizedToggle_Toggled(object sender, RoutedEventArgs e)
     {
-        var t = MyUtils.ReadSettingAsBool("StartMinimized");
-        bool value = t != null ? (bool)t : false;
+        bool value = MyUtils.ReadSettingAsBool("StartMinimized") ?? false;
         if (StartMinimizedToggle.IsOn != value)
         {
             if (MyUtils.AddUpdateAppSettings("StartMinimized", StartMinimizedToggle.IsOn) == false)
@@ -322,18 +318,14 @@ public sealed partial class SettingsContentDialog : ContentDialog
     /// </summary>
     private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        var t = MyUtils.ReadSettingAsString("ClientOrigin");
-        string oldValue = t != null ? (string)t : "";
-        string currentValue = "";
-        var v = ClientOriginComboBox.SelectedValue as string;
-        if (v != null)
-            currentValue = v;
+        string oldValue = MyUtils.ReadSettingAsString("ClientOrigin") ?? "";
+        string currentValue = ClientOriginComboBox.SelectedValue as string ?? "";
 
         if (oldValue.Equals(currentValue) == false)
         {
             ClientOriginProgressBar.Visibility = Visibility.Visible;
             ErrorInfoBar.IsOpen = false;
-            Task<bool> ret = DoGetUrl(currentValue);
+            _ = DoGetUrl(currentValue);
         }
         else
         {
@@ -350,8 +342,8 @@ public sealed partial class SettingsContentDialog : ContentDialog
     {
         Logger.Instance.Debug(this,"DoGetUrl...");
         ApiCommunication api = new ApiCommunication();
-        var t = await api.GetUrl(newClientOrigin);
-        if (t == null || t.Result == false)
+        var result = await api.GetUrl(newClientOrigin);
+        if (result == null || result.Result == false)
         {
             Logger.Instance.Error(this,"DoGetUrl: FAILED");
             ClientOriginProgressBar.Visibility = Visibility.Collapsed;
@@ -378,7 +370,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
                 return false;
             }
 
-            if (MyUtils.AddUpdateAppSettingsObject<GetUrlResult>("CtiUrl", t) == false)
+            if (MyUtils.AddUpdateAppSettingsObject<GetUrlResult>("CtiUrl", result) == false)
             {
                 ErrorInfoBar.Message = "Error while saving settings (CODE 2).";
                 ErrorInfoBar.Severity = InfoBarSeverity.Error;
@@ -419,7 +411,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
         OpenLog(true);
     }
 
-    private void OpenLogButton_Click2(object sender, RoutedEventArgs e)
+    private void OpenLogFolderButton_Click(object sender, RoutedEventArgs e)
     {
         OpenLog(false);
     }
@@ -588,7 +580,7 @@ public sealed partial class SettingsContentDialog : ContentDialog
             {
                 // This relies on VirtualKey.F1 through VirtualKey.F24 being consecutive enum
                 // values.
-                if (((int)e.Key) < ((int)VirtualKey.F1) || ((int)e.Key) > ((int)VirtualKey.F24))
+                if (e.Key < VirtualKey.F1 || e.Key > VirtualKey.F24)
                 {
                     e.Handled = true;
                     return;
