@@ -48,7 +48,7 @@ namespace cti_win.Sources.Logic
             {
                 foreach (Shortcut s in shortcutsData.Shortcuts)
                 {
-                    if (s != null && s != null)
+                    if (s != null)
                     {
                         if (s.Id?.CompareTo(id) == 0)
                         {
@@ -218,18 +218,18 @@ namespace cti_win.Sources.Logic
                 Logger.Instance.Debug("ShortcutUtils", "Parse3CXLogAndStoreShortcutDataAsync : checking if file "+path+ " exists...");
                 if (File.Exists(path))
                 {
-                    Logger.Instance.Debug("MyUtils", "Parse3CXLogAndStoreShortcutDataAsync : log file found, searching shortcut configuration...");
-                    string firstText = await File.ReadAllTextAsync(path);
-                    if (!String.IsNullOrEmpty(firstText))
+                    Logger.Instance.Debug("ShortcutUtils", "Parse3CXLogAndStoreShortcutDataAsync : log file found, searching shortcut configuration...");
+                    string logText = await File.ReadAllTextAsync(path);
+                    if (!String.IsNullOrEmpty(logText))
                     {
                         RegexOptions options = RegexOptions.Multiline | RegexOptions.Singleline;
                         // Singleline lets . cross line breaks, so a configuration printed over
                         // many lines still matches. Multiline changes nothing because the pattern
                         // has no ^ or $.
-                        MatchCollection mc = Regex.Matches(firstText, pattern, options);
+                        MatchCollection mc = Regex.Matches(logText, pattern, options);
                         if (mc.Count > 0)
                         {
-                            Logger.Instance.Debug("MyUtils", $"Parse3CXLogAndStoreShortcutDataAsync : found {mc.Count} shortcut configuration(s)");
+                            Logger.Instance.Debug("ShortcutUtils", $"Parse3CXLogAndStoreShortcutDataAsync : found {mc.Count} shortcut configuration(s)");
 
                             try
                             {
