@@ -30,7 +30,7 @@ public static class MsixMigration
         {
             // Any failure in the lookup is logged and reported as not installed, so callers cannot
             // tell an error from absence.
-            Instance.Error((object)"MsixMigration", "IsPackageInstalled", ex);
+            Instance.Error("MsixMigration", "IsPackageInstalled", ex);
             return false;
         }
     }
@@ -74,7 +74,7 @@ public static class MsixMigration
         }
         catch (Exception ex)
         {
-            Instance.Error((object)"MsixMigration", "TryUninstallAsync", ex);
+            Instance.Error("MsixMigration", "TryUninstallAsync", ex);
             // Only the exception message reaches the caller; the full exception goes to the log.
             return (false, ex.Message);
         }
