@@ -99,9 +99,9 @@ public sealed partial class ErrorPage : Page, IComponentConnector
     }
 
 
-    public void ClientOriginChangedAsync()
+    public void ClientOriginChanged()
     {
-        Logger.Instance.Debug(this, "ClientOriginChangedAsync");
+        Logger.Instance.Debug(this, "ClientOriginChanged");
         _retryInProgress = true;
         Frame.Navigate(typeof(WebView), _target);
     }

@@ -550,17 +550,16 @@ public sealed partial class MainWindow : Window
                 await webView.ClearWebViewCacheAsync();
             }
         };
-        // Only the web view or the error page reacts to an origin change; any other page ignores
-        // it. The async calls are not awaited.
+        // Only the web view or the error page reacts to an origin change; any other page ignores it.
         _settingsContentDialog.ClientOriginChanged += (sender, e) =>
         {
             Logger.Instance.Debug(this, $"ShowSettingsContentDialog: ClientOriginChanged");
             if (Frame.Content is WebView webView)
             {
-                webView.ClientOriginChangedAsync();
+                webView.ClientOriginChanged();
             }else if (Frame.Content is ErrorPage errorPage)
             {
-                errorPage.ClientOriginChangedAsync();
+                errorPage.ClientOriginChanged();
             }
         };
         _settingsContentDialog.EnableDevToolsChanged += (sender, e) =>
